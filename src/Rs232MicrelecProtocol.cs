@@ -456,9 +456,10 @@ namespace RALDADOR
 
         /// <summary>
         /// Sends the bytes 16, 4, 1 and waits up to 2 s for one status byte. The two Str/ToByte
-        /// calls turn 4 and 1 into the byte values 4 and 1.
+        /// calls turn 4 and 1 into the byte values 4 and 1. It returns the status bits from
+        /// Byte2Bin, or null when no byte comes or the port is closed.
         /// </summary>
-        public void PrinterStatus()
+        public byte[] PrinterStatus()
         {
             byte st = 0;
             byte[] b;
@@ -472,10 +473,11 @@ namespace RALDADOR
             SputC(SW);
             if (!waitc(2000))
             {
-                return;
+                return null;
             }
             st = Convert.ToByte(m_Port.ReadByte());
             b = Byte2Bin(st);
+            return b;
         }
 
         public void SputC(byte[] s)
@@ -904,7 +906,7 @@ namespace RALDADOR
 
         /// <summary>
         /// Returns the eight bits as ASCII '0'/'1' bytes, most significant first. For example, 5
-        /// becomes "00000101". An input of 0 returns "99999999" instead of all zeros.
+        /// becomes "00000101".
         /// </summary>
         private byte[] Byte2Bin(byte bb)
         {
@@ -914,7 +916,7 @@ namespace RALDADOR
             short a = 0;
 
             xba = bb;
-            if (xba > 255 | xba < 1)
+            if (xba > 255 | xba < 0)
             {
                 return result;
             }

@@ -88,6 +88,26 @@ public class LineTests
     }
 
     [Fact]
+    public void PrinterStatus_sends_16_4_1_and_returns_the_status_bits()
+    {
+        using (var line = new Line())
+        {
+            foreach (string bits in new[] { "00000101", "00000000" })
+            {
+                var device = line.Device(() =>
+                {
+                    string request = line.Take(3);
+                    line.Send(((char)System.Convert.ToByte(bits, 2)).ToString());
+                    return request;
+                });
+                Assert.Equal(bits, System.Text.Encoding.ASCII.GetString(line.Control.PrinterStatus()));
+                Assert.Equal("\u0010\u0004\u0001", device.Result);
+            }
+            Assert.Null(line.Control.PrinterStatus());
+        }
+    }
+
+    [Fact]
     public void Writes_arrive_as_sent_with_CTS_flow_control()
     {
         using (var line = new Line(Handshake.RequestToSend))

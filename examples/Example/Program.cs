@@ -17,7 +17,8 @@ internal static class Program
             }
             Console.WriteLine("Reply: " + printer.Rs232Packet(args[1]));
             printer.Micrelec_LCD_Print(Rs232MicrelecProtocol.LCDLines.First, args[2]);
-            printer.PrinterStatus();
+            byte[] status = printer.PrinterStatus();
+            Console.WriteLine("Status: " + (status == null ? "no answer" : System.Text.Encoding.ASCII.GetString(status)));
             printer.ClosePort();
         }
         return 0;
