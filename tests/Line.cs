@@ -14,7 +14,7 @@ using Xunit;
 sealed class Line : IDisposable
 {
     public const string Port = "/dev/ttyUSB8";
-    public const byte STX = 2, ETX = 3, ENQ = 5, ACK = 6, NAK = 0x15;
+    public const byte ETX = 3, ENQ = 5, NAK = 0x15;
     const string PeerPath = "/tmp/raldador-peer8";
 
     public readonly Rs232MicrelecProtocol Control = new Rs232MicrelecProtocol();
