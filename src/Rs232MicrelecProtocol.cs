@@ -328,11 +328,10 @@ namespace RALDADOR
         }
 
         /// <summary>
-        /// Writes one character at a time. With RTS/CTS handshake it spins while CTS is low. Once
-        /// the spin counter reaches 2000, flowcontrolOk stays false, so the remaining characters
-        /// are skipped and false is returned. The counter wraps from 5000 back to 2005, so it
-        /// cannot hit 2000 a second time in the same wait. An empty string returns true, and a
-        /// closed port returns false.
+        /// Writes one character at a time. With RTS/CTS handshake it waits while CTS is low, 1 ms
+        /// a turn. Once the counter reaches 2000, flowcontrolOk stays false, so the wait ends, the
+        /// remaining characters are skipped and false is returned. An empty string returns true,
+        /// and a closed port returns false.
         /// </summary>
         public bool SendData(string s)
         {
@@ -353,10 +352,9 @@ namespace RALDADOR
                 {
                     if (m_Port.Handshake == System.IO.Ports.Handshake.RequestToSend)
                     {
-                        while (!m_Port.CtsHolding)
+                        while (flowcontrolOk && !m_Port.CtsHolding)
                         {
-                            // MessFL persists across calls. It is reset to 0 only after CTS comes
-                            // back.
+                            System.Threading.Thread.Sleep(1);
                             MessFL = MessFL + 1;
                             if (MessFL >= 5000)
                             {
@@ -415,8 +413,9 @@ namespace RALDADOR
                 {
                     if (m_Port.Handshake == System.IO.Ports.Handshake.RequestToSend)
                     {
-                        while (!m_Port.CtsHolding)
+                        while (flowcontrolOk && !m_Port.CtsHolding)
                         {
+                            System.Threading.Thread.Sleep(1);
                             MessFL1 = MessFL1 + 1;
                             if (MessFL1 >= 5000)
                             {
@@ -498,8 +497,8 @@ namespace RALDADOR
         }
 
         /// <summary>
-        /// This overload waits on CTS before every character whatever the Handshake setting, with
-        /// no limit on the wait.
+        /// With RTS/CTS handshake this overload waits on CTS before every character, as SendData
+        /// does; when CTS stays low for 2000 turns, the remaining characters are skipped.
         /// </summary>
         public void SputC(string s)
         {
@@ -514,8 +513,15 @@ namespace RALDADOR
 
             for (i = 1; i <= cnt; i++)
             {
-                while (!m_Port.CtsHolding)
+                int spins = 0;
+                while (m_Port.Handshake == System.IO.Ports.Handshake.RequestToSend && !m_Port.CtsHolding)
                 {
+                    System.Threading.Thread.Sleep(1);
+                    spins = spins + 1;
+                    if (spins == 2000)
+                    {
+                        return;
+                    }
                 }
                 m_Port.Write(s.ToCharArray(), i - 1, 1);
             }

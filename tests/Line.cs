@@ -51,7 +51,7 @@ sealed class Line : IDisposable
 
     // Plays the device on a thread of its own, so that it answers at once (the pool can be slow
     // to start one).
-    public Task<string> Device(Func<string> script)
+    public Task<T> Device<T>(Func<T> script)
     {
         return Task.Factory.StartNew(script, TaskCreationOptions.LongRunning);
     }

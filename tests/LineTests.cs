@@ -1,3 +1,6 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.IO.Ports;
 using RALDADOR;
 using Xunit;
@@ -119,6 +122,33 @@ public class LineTests
             line.Control.SputC("c");
             line.Control.SputC(255);
             Assert.Equal("ab\u0001\u0002\u0003c\u00ff", line.Take(7));
+
+            // CTS low for a moment: the write waits for it. CTS low for good: the writes give up
+            // after about 2 s and send nothing; without handshake SputC does not wait on CTS.
+            try
+            {
+                Environment.SetEnvironmentVariable("SERIAL_LINE_CTS", "0");
+                Task<bool> sent = line.Device(() => line.Control.SendData("de"));
+                Thread.Sleep(200);
+                Environment.SetEnvironmentVariable("SERIAL_LINE_CTS", "1");
+                Assert.True(sent.Wait(5000) && sent.Result);
+                Assert.Equal("de", line.Take(2));
+                Environment.SetEnvironmentVariable("SERIAL_LINE_CTS", "0");
+                Assert.False(line.Control.CTS());
+                Task<bool>[] writes = { line.Device(() => line.Control.SendData("fg")), line.Device(() => line.Control.SendData(new byte[] { 4 })) };
+                Task putC = line.Device(() => { line.Control.SputC("h"); return true; });
+                Assert.True(Task.WaitAll(new Task[] { writes[0], writes[1], putC }, 6000));
+                Assert.False(writes[0].Result || writes[1].Result);
+                Assert.Equal(-1, line.Next(200));
+                line.Control.ClosePort();
+                Assert.True(line.Control.OpenPort(Line.Port, 9600));
+                Assert.True(line.Device(() => { line.Control.SputC("i"); return true; }).Wait(5000));
+                Assert.Equal("i", line.Take(1));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SERIAL_LINE_CTS", "1");
+            }
         }
     }
 
