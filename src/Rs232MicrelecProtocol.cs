@@ -196,8 +196,7 @@ namespace RALDADOR
 
         /// <summary>
         /// Busy-waits up to timeout milliseconds for input and returns the byte count, or 0 on
-        /// timeout or a closed port. It compares Environment.TickCount values, which wrap after
-        /// about 24.9 days of uptime.
+        /// timeout or a closed port.
         /// </summary>
         public int HowManyBytesWaiting(int timeout)
         {
@@ -217,7 +216,7 @@ namespace RALDADOR
                     {
                         return buff;
                     }
-                } while (System.Environment.TickCount <= nSta + timeout);
+                } while (System.Environment.TickCount - nSta <= timeout);
             }
 
             return 0;
@@ -260,7 +259,7 @@ namespace RALDADOR
                             return true;
                         }
                     }
-                    while (System.Environment.TickCount <= nSta + timeout);
+                    while (System.Environment.TickCount - nSta <= timeout);
                 }
                 return false;
             }
