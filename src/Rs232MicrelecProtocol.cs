@@ -582,18 +582,17 @@ namespace RALDADOR
         }
 
         /// <summary>
-        /// Converts to code page 737, not 1253, despite the variable name. Characters the code page
-        /// cannot hold come out as its replacement byte, so the byte count equals the character
-        /// count.
+        /// Converts to code page 737. Characters the code page cannot hold come out as its
+        /// replacement byte, so the byte count equals the character count.
         /// </summary>
         public byte[] ConvertToOEM(ref string sData)
         {
             byte[] getConvert = default(byte[]);
 
-            Encoding windows1253 = Encoding.GetEncoding(737);
+            Encoding codePage737 = Encoding.GetEncoding(737);
             Encoding unicode = Encoding.Unicode;
 
-            getConvert = Encoding.Convert(unicode, windows1253, unicode.GetBytes(sData));
+            getConvert = Encoding.Convert(unicode, codePage737, unicode.GetBytes(sData));
 
             return getConvert;
 
