@@ -453,29 +453,24 @@ namespace RALDADOR
         }
 
         /// <summary>
-        /// Sends the bytes 16, 4, 1 and waits up to 2 s for one status byte. The two Str/ToByte
-        /// calls turn 4 and 1 into the byte values 4 and 1. It returns the status bits from
-        /// Byte2Bin, or null when no byte comes or the port is closed.
+        /// Sends the bytes 16, 4, 1 and waits up to 2 s for one status byte. It returns the status
+        /// bits from Byte2Bin, or null when no byte comes or the port is closed.
         /// </summary>
         public byte[] PrinterStatus()
         {
             byte st = 0;
-            byte[] b;
-            byte[] SW;
             byte[] cmd = {
 		16,
-		Conversions.ToByte(Conversion.Str(4)),
-		Conversions.ToByte(Conversion.Str(1))
+		4,
+		1
 	};
-            SW = cmd;
-            SputC(SW);
+            SputC(cmd);
             if (!waitc(2000))
             {
                 return null;
             }
             st = Convert.ToByte(m_Port.ReadByte());
-            b = Byte2Bin(st);
-            return b;
+            return Byte2Bin(st);
         }
 
         public void SputC(byte[] s)
