@@ -15,8 +15,7 @@ namespace RALDADOR
         static MLString()
         {
             RootNamespace = "RALDADOR";
-            string[] Temp_SupportedCultures = new string[2] { "el", "en" };
-            SupportedCultures = Temp_SupportedCultures;
+            SupportedCultures = new string[2] { "el", "en" };
             if (RootNamespace.Length > 0)
             {
                 ResMgr = new global::System.Resources.ResourceManager(RootNamespace + ".MultiLang", global::System.Reflection.Assembly.GetExecutingAssembly());

@@ -118,10 +118,7 @@ namespace RALDADOR
 
         public string[] EnumSerialPorts()
         {
-            string[] ArrayPorts = SerialPort.GetPortNames();
-
-
-            return ArrayPorts;
+            return SerialPort.GetPortNames();
         }
 
         /// <summary>
@@ -171,7 +168,6 @@ namespace RALDADOR
             catch (System.Exception ex)
             {
                 Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
-                System.Exception e = ex;
                 Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
                 return false;
             }
@@ -380,7 +376,6 @@ namespace RALDADOR
             catch (System.Exception ex)
             {
                 Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
-                System.Exception e = ex;
                 // After a write exception the call blocks for one second before returning false.
                 System.Threading.Thread.Sleep(1000);
                 flowcontrolOk = false;
@@ -443,7 +438,6 @@ namespace RALDADOR
             catch (System.Exception ex)
             {
                 Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
-                System.Exception e = ex;
                 System.Threading.Thread.Sleep(1000);
                 flowcontrolOk = false;
                 Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
@@ -912,7 +906,6 @@ namespace RALDADOR
             short xba = 0;
             byte[] result = {9,9,9,9,
 			9,9,9,9};
-            short a = 0;
 
             xba = bb;
             if (xba > 255 | xba < 0)
