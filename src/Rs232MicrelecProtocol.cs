@@ -740,7 +740,7 @@ namespace RALDADOR
             }
             do
             {
-                retries = checked((short)unchecked(retries + 1));
+                retries++;
                 resend = false;
                 bool acknowledged = false;
                 k = 1;
@@ -758,7 +758,7 @@ namespace RALDADOR
                         break;
                     }
 
-                    k = checked((short)unchecked(k + 1));
+                    k++;
                 } while (k <= 3);
                 // The device did not ACK any of the three ENQ attempts, so the command is never
                 // sent.
@@ -873,7 +873,7 @@ namespace RALDADOR
                             }
                         }
                     }
-                    k = checked((short)unchecked(k + 1));
+                    k++;
                 }
             } while (resend);
 
