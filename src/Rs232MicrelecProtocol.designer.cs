@@ -30,7 +30,7 @@ namespace RALDADOR
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Rs232MicrelecProtocol));
             this.m_Port = new System.IO.Ports.SerialPort(this.components);
             this.SuspendLayout();
-            //'Rs232MicrelecProtocol
+            // Rs232MicrelecProtocol
             // 
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
