@@ -694,7 +694,7 @@ namespace RALDADOR
         /// </summary>
         public int VerifyCheckSUM(byte[] packet, int length)
         {
-            int pos = 0;
+            int sum = 0;
             string testCSum;
             int i = 0;
 
@@ -703,11 +703,11 @@ namespace RALDADOR
             testCSum = testCSum + Strings.Chr(packet[length - 1]);
             for (i = 0; i <= length - 3; i++)
             {
-                pos = pos + packet[i];
-                pos = pos % 256;
+                sum = sum + packet[i];
+                sum = sum % 256;
             }
-            pos = pos % 100;
-            if (pos == Conversion.Val(testCSum))
+            sum = sum % 100;
+            if (sum == Conversion.Val(testCSum))
             {
                 return 1;
             }
