@@ -647,9 +647,7 @@ namespace RALDADOR
             object checkSum = 0;
             int i = 0;
             int cnt = 0;
-            int a = 0;
             int retries = 0;
-            a = Strings.Len(s);
             string chSum = "";
 
             if (!m_Port.IsOpen)
@@ -658,7 +656,7 @@ namespace RALDADOR
             }
 
             checkSum = 0;
-            cnt = a;
+            cnt = Strings.Len(s);
             for (i = 1; i <= cnt; i++)
             {
                 checkSum = Operators.AddObject(checkSum, Strings.Asc(Strings.Mid(s, i, 1)));
